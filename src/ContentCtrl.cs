@@ -123,7 +123,7 @@ namespace DataProxy
           };
         ThreadPool.QueueUserWorkItem(SaveContent_WaitCallback, threadData);
         waitForm.ShowDialog();
-        return true;
+        return threadData.Result;
       }
       catch (Exception exc)
       {
@@ -192,6 +192,7 @@ namespace DataProxy
       {
         EventLogger.WriteEntry(ContentManager.Configuration.AppConfig.Title,
           "Message:\r\n" + exc.Message + "\r\nStackTrace:\r\n" + exc.StackTrace);
+        dataInThread.Result = false;
       }
       finally
       {
@@ -363,7 +364,7 @@ namespace DataProxy
       {
         // If it is not the root directory, we shall pack all the files in current
         // directory.
-        stream.WriteStringToStream(dir.ToString());
+        stream.WriteStringToStream(dir.Name);
         WriteFiles(stream, dir);
       }
       else
