@@ -70,11 +70,12 @@ namespace DataProxy
             if (Progress == null)
                 return;
 
-            // The worker sets Terminate when the session ends. Closing here returns ShowDialog in
-            // Read or Write.
+            // The worker sets Terminate when the session ends. Ending the dialog with OK returns
+            // ShowDialog in Read or Write, which then take the session's result; Close would
+            // return Cancel, which they count as true.
             if (Progress.Terminate)
             {
-                Close();
+                DialogResult = DialogResult.OK;
                 return;
             }
 

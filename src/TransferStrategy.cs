@@ -112,7 +112,10 @@ namespace DataProxy
 
                 //Active sync is interference!
                 if (!CloseActiveSynch(Owner))
+                {
                     thData.Result = false;
+                    return;
+                }
 
                 // Held on the instance so Abort, called from the UI thread, can reach the running
                 // session.
