@@ -93,9 +93,9 @@ namespace DataProxy.Tests
                 Act = form =>
                 {
                     publicKey = form.Controls.Find("textPublicKey", true)[0].Text;
-                    ((Button)form.Controls.Find("btnForgotPassword", true)[0]).PerformClick();
+                    Step.Press(form, "btnForgotPassword");
                     form.Controls.Find("m_ReturnedStringTextBox", true)[0].Text = "0123456789abcdef";
-                    ((Button)form.Controls.Find("btnTryToOpen", true)[0]).PerformClick();
+                    Step.Press(form, "btnTryToOpen");
                 }
             };
             var notHex = new Step
@@ -103,9 +103,9 @@ namespace DataProxy.Tests
                 Matches = form => form is InvalidPasswordForm,
                 Act = form =>
                 {
-                    ((Button)form.Controls.Find("btnForgotPassword", true)[0]).PerformClick();
+                    Step.Press(form, "btnForgotPassword");
                     form.Controls.Find("m_ReturnedStringTextBox", true)[0].Text = "zz";
-                    ((Button)form.Controls.Find("btnTryToOpen", true)[0]).PerformClick();
+                    Step.Press(form, "btnTryToOpen");
                 }
             };
             Step refused = Step.Message(DialogResult.OK);

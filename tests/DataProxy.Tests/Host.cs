@@ -30,14 +30,24 @@ namespace DataProxy.Tests
                 {
                     form.Controls.Find("m_PasswordTextBox", true)[0].Text = password;
                     form.Controls.Find("m_RetypePasswordTextBox", true)[0].Text = retype ?? password;
-                    ((Button)form.Controls.Find("buttonOK", true)[0]).PerformClick();
+                    Press(form, "buttonOK");
                 }
             };
         }
 
         public static Step Click<T>(string button) where T : Form
         {
-            return new Step { Matches = form => form is T, Act = form => ((Button)form.Controls.Find(button, true)[0]).PerformClick() };
+            return new Step { Matches = form => form is T, Act = form => Press(form, button) };
+        }
+
+        /// <summary>
+        /// Clicks the button as the mouse does: the focus moves to it first.
+        /// </summary>
+        public static void Press(Form form, string button)
+        {
+            var control = (Button)form.Controls.Find(button, true)[0];
+            control.Focus();
+            control.PerformClick();
         }
 
         /// <summary>
@@ -76,7 +86,7 @@ namespace DataProxy.Tests
                     Form top;
                     try
                     {
-                        top = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Visible);
+                        top = Application.OpenForms.Cast<Form>().LastOrDefault(form => form.Visible && !(form is WinForm.WaitForm));
                     }
                     catch (InvalidOperationException)
                     {
