@@ -41,7 +41,9 @@ namespace DataProxy.Tests
         }
 
         /// <summary>
-        /// Clicks the button as the mouse does: the focus moves to it first.
+        /// Clicks the button as the mouse does: the focus moves to it first. Mono's X11 driver has
+        /// one text caret for all UI threads, and a dialog on a worker thread that closes while its
+        /// text box holds the caret can crash the process when the UI thread repaints.
         /// </summary>
         public static void Press(Form form, string button)
         {
