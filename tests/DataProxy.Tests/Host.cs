@@ -1,4 +1,3 @@
-using ContentManager.Configuration;
 using DirectoriesManager;
 using System;
 using System.Collections.Generic;
