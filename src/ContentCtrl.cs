@@ -204,7 +204,7 @@ namespace DataProxy
     {
       using (var tmpStream = new FileStream(Path.GetTempFileName(),
         FileMode.Create,
-        FileAccess.ReadWrite, FileShare.None))
+        FileAccess.ReadWrite, FileShare.None, 4096, FileOptions.DeleteOnClose))
       {
         /// Write auxiliary information
         WriteFileInformationHeader(tmpStream, readOnly);

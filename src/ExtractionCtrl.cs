@@ -323,10 +323,7 @@ namespace DataProxy
             {
                 EventLogger.WriteEntry(AppConfig.Title, "Message:\r\n" + ex.Message + "\r\nStackTrace:\r\n" + ex.StackTrace);
                 ErrMessage(ex.Message);
-
-                // On an exception the folder is still accepted after the error is shown, so
-                // opening goes ahead.
-                return true;
+                return false;
             }
 
             return false;

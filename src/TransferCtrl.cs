@@ -138,8 +138,9 @@ namespace DataProxy
                      .Distinct()
                      .ToList();
             }
-            catch
+            catch (Exception ex)
             {
+                EventLogger.WriteEntry(AppConfig.Title, ex);
             }
             finally
             {

@@ -148,11 +148,15 @@ namespace DataProxy
             }
             finally
             {
-                // Cleared after disposal so a later Abort finds null and does nothing.
-                if (LnkManager != null)
+                // Cleared after disposal so a later Abort finds null and does nothing; the lock keeps
+                // an Abort from the UI thread from running in between.
+                lock (this)
                 {
-                    LnkManager.Dispose();
-                    LnkManager = null;
+                    if (LnkManager != null)
+                    {
+                        LnkManager.Dispose();
+                        LnkManager = null;
+                    }
                 }
                 thData.Progress.Terminate = true;
             }
@@ -250,11 +254,14 @@ namespace DataProxy
         {
             // Does nothing when no session is running or it was already aborted, so calls from
             // Dispose and from cancel may repeat.
-            if ((LnkManager == null) ||
-                (LnkManager.bAbort))
-                return;
+            lock (this)
+            {
+                if ((LnkManager == null) ||
+                    (LnkManager.bAbort))
+                    return;
 
-            LnkManager.Abort();
+                LnkManager.Abort();
+            }
         }//Abort()
 
         /****************************************************

@@ -1,6 +1,7 @@
 using DirectoriesManager;
 using Localization.Properties;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -51,7 +52,11 @@ namespace DataProxy.Tests
         {
             MakeWorkingData();
             var pack = NewPack();
+            var tempFiles = Directory.GetFiles(Path.GetTempPath());
             Assert.True(Host.Run(() => ContentCtrl.SaveContent(pack, true, true, true), Step.Password("secret")));
+            // The plain copy the save encrypts from is not left behind.
+            Assert.DoesNotContain(Directory.GetFiles(Path.GetTempPath()).Except(tempFiles),
+                                  file => File.Exists(file) && File.ReadAllText(file).Contains("photo.jpg"));
             DirManager.Instance.Reset();
 
             bool encrypted = false, readOnly = false;
