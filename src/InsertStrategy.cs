@@ -97,9 +97,9 @@ namespace DataProxy
 								    if (allSrcReportFile[i].Extension.Equals(".png", StringComparison.OrdinalIgnoreCase))
 									{
 										dstFile = Path.Combine(Path.Combine(dstRoot.FullName, type.ToString()), allSrcReportFile[i].Name);
-								        // CopyFile2 creates <dstRoot>\<type> first, since
+								        // CopyFileIntoSubDir creates <dstRoot>\<type> first, since
 								        // File.Copy does not create missing directories.
-								        CopyFile2(dstRoot.FullName, type.ToString(), allSrcReportFile[i].FullName, dstFile, true);
+								        CopyFileIntoSubDir(dstRoot.FullName, type.ToString(), allSrcReportFile[i].FullName, dstFile, true);
 								    }
 								    else
 								    {
@@ -207,9 +207,9 @@ namespace DataProxy
 			return true;
 		}
 
-		static bool CopyFile2(string srcDirFullName, string srcName, string srcFile, string dstFile, bool overwrite)
+		static bool CopyFileIntoSubDir(string dirFullName, string subDirName, string srcFile, string dstFile, bool overwrite)
 		{
-			var targetDir = new DirectoryInfo(System.IO.Path.Combine(srcDirFullName, srcName));
+			var targetDir = new DirectoryInfo(System.IO.Path.Combine(dirFullName, subDirName));
 			targetDir.Create();
 			return CopyFile(srcFile, dstFile, overwrite);
 		}
