@@ -75,7 +75,7 @@ namespace DataProxy
     /// </summary>
     public class UmeTrasfer : IDisposable
     {
-        #region Data Membere
+        #region Data Members
         private bool _Disposed;
         #endregion
 
@@ -137,11 +137,6 @@ namespace DataProxy
                 }
             }
             catch (Exception)
-            {
-                ConnectionFailedMsg();
-                thData.Result = false;
-            }
-            catch
             {
                 ConnectionFailedMsg();
                 thData.Result = false;
