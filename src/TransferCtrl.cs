@@ -120,17 +120,17 @@ namespace DataProxy
                                         return seed;
 
                                     //Get transfer handler
-                                    var TransferThread = TransferStrategy.Factory(trans.Type);
-                                    if (TransferThread == null)
+                                    var transferHandler = TransferStrategy.Factory(trans.Type);
+                                    if (transferHandler == null)
                                         return seed;
 
                                     // Once a data type has been taken in, its later files are
                                     // skipped; media types go through for every file. The prompt
                                     // flag follows the type's group. The link flag is true for
                                     // read-only types or in forensic mode.
-                                    if (TransferThread(trans.File,
-                                                       GlobalInfo.IsDataType(trans.Type) ? thData.IsDataPrompt : thData.IsMediaPrompt,
-                                                       ((GlobalInfo.Dict[trans.Type].IsReadOnly) || (ContentManager.Configuration.Properties.Settings.Default.ForensicMode))))
+                                    if (transferHandler(trans.File,
+                                                        GlobalInfo.IsDataType(trans.Type) ? thData.IsDataPrompt : thData.IsMediaPrompt,
+                                                        ((GlobalInfo.Dict[trans.Type].IsReadOnly) || (ContentManager.Configuration.Properties.Settings.Default.ForensicMode))))
                                         seed.Add(trans.Type);
 
                                     return seed;
