@@ -72,22 +72,22 @@ namespace DataProxy
             }
         }
         /// <summary>
-        /// Setup errors are logged and then the copy is still attempted; a null thisthreadData
+        /// Setup errors are logged and then the copy is still attempted; a null dataInThread
         /// there will throw and land in the catch below.
         /// </summary>
         private static void ExtractionSave_WaitCallback(object threadData)
         {
-            ThreadData thisthreadData = null;
+            ThreadData dataInThread = null;
             try
             {
-                thisthreadData = threadData as ThreadData;
-                if (thisthreadData == null)
+                dataInThread = threadData as ThreadData;
+                if (dataInThread == null)
                 {
                     return;
                 }
-                if (thisthreadData.CultInfo != null)
+                if (dataInThread.CultInfo != null)
                 {
-                    Thread.CurrentThread.CurrentUICulture = thisthreadData.CultInfo;
+                    Thread.CurrentThread.CurrentUICulture = dataInThread.CultInfo;
                 }
                 // A thread's Name can be set only once, and pool threads are reused, so it is set
                 // only when still empty.
@@ -102,23 +102,23 @@ namespace DataProxy
             }
             try
             {
-                DirectoryInfo dstDir = thisthreadData.Dir, dataDir = null;
+                DirectoryInfo dstDir = dataInThread.Dir, dataDir = null;
 
                 // The assignment inside the condition creates the Backup root under the chosen
                 // folder; a null result aborts with Result false.
                 if (dstDir == null || !dstDir.Exists || (dataDir = dstDir.FullName.GenerateRootDir("Backup")) == null)
                 {
-                    thisthreadData.Result = false;
+                    dataInThread.Result = false;
                     return;
                 }
 
-                Save(DirManager.Instance.WorkingDir, dataDir, thisthreadData.Avoid);
+                Save(DirManager.Instance.WorkingDir, dataDir, dataInThread.Avoid);
 
-                thisthreadData.Result = true;
+                dataInThread.Result = true;
             }
             catch
             {
-                thisthreadData.Result = false;
+                dataInThread.Result = false;
             }
             finally
             {
@@ -199,21 +199,21 @@ namespace DataProxy
         }
         private static void ExtractionOpen_WaitCallback(object threadData)
         {
-            ThreadData thisthreadData = null;
+            ThreadData dataInThread = null;
             try
             {
                 if (threadData == null)
                 {
                     return;
                 }
-                thisthreadData = threadData as ThreadData;
-                if (thisthreadData == null)
+                dataInThread = threadData as ThreadData;
+                if (dataInThread == null)
                 {
                     return;
                 }
-                if (thisthreadData.CultInfo != null)
+                if (dataInThread.CultInfo != null)
                 {
-                    Thread.CurrentThread.CurrentUICulture = thisthreadData.CultInfo;
+                    Thread.CurrentThread.CurrentUICulture = dataInThread.CultInfo;
                 }
                 if (Thread.CurrentThread.Name == null)
                 {
@@ -229,12 +229,12 @@ namespace DataProxy
                 // The working data is cleared before restoring; if Open then fails, the earlier
                 // working data is not restored.
                 DirManager.Instance.Reset();
-                Open(thisthreadData.Dir, DirManager.Instance.WorkingDir, thisthreadData.ReadOnly, thisthreadData.Avoid);
-                thisthreadData.Result = true;
+                Open(dataInThread.Dir, DirManager.Instance.WorkingDir, dataInThread.ReadOnly, dataInThread.Avoid);
+                dataInThread.Result = true;
             }
             catch
             {
-                thisthreadData.Result = false;
+                dataInThread.Result = false;
             }
             finally
             {
