@@ -54,7 +54,7 @@ namespace DataProxy
         }
         #endregion
 
-        #region MyRegion
+        #region Event Handlers
         private void Form_Load(object sender, EventArgs e)
         {
             // Without a progress object nothing can end the dialog, so it closes at once.
