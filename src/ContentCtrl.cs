@@ -167,9 +167,9 @@ namespace DataProxy
         using (var dstStream = new FileStream(dataInThread.File.FullName,
           FileMode.Create, FileAccess.ReadWrite, FileShare.None))
         {
-          dstStream.Write(SIGNATURE, 0, 14);
+          dstStream.Write(SIGNATURE, 0, SIGNATURE.Length);
           dstStream.Write(System.BitConverter.GetBytes(CURRENT_CONTENT_PACK_FORMAT_VERSION), 0, 4);
-          dstStream.Write(System.BitConverter.GetBytes((null == dataInThread.PublicKey ? false : true)), 0, 1);
+          dstStream.Write(System.BitConverter.GetBytes(dataInThread.PublicKey != null), 0, 1);
           if (dataInThread.PublicKey != null)
           {
             dstStream.Write(dataInThread.PublicKey, 0, dataInThread.PublicKey.Length);
@@ -550,8 +550,8 @@ namespace DataProxy
         using (FileStream srcStream = new FileStream(dataInThread.File.FullName,
          FileMode.Open, FileAccess.Read, FileShare.Read))
         {
-          byte[] buffer = new byte[14];
-          srcStream.Read(buffer, 0, 14);
+          byte[] buffer = new byte[SIGNATURE.Length];
+          srcStream.Read(buffer, 0, buffer.Length);
           string sig = System.Text.Encoding.ASCII.GetString(buffer);
           if (sig != NEW_CONTENT_PACK_SIG && sig != OLD_CONTENT_PACK_SIG)
           {
